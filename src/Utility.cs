@@ -16,10 +16,12 @@ namespace IxdaZo
             {
                 Req.Proxy = (IWebProxy)ConfStarter.Proxy;
             }
-            WebResponse Rep = Req.GetResponse();
-            Stream ReponseRecue = Rep.GetResponseStream();
-            StreamReader SR = new StreamReader(ReponseRecue);
-            return SR.ReadToEnd();
+            using (WebResponse Rep = Req.GetResponse())
+            {
+                Stream ReponseRecue = Rep.GetResponseStream();
+                StreamReader SR = new StreamReader(ReponseRecue);
+                return SR.ReadToEnd();
+            }
         }
 
         public static void UncompressFile(string sourceZipPath, string targetFolderPath)
