@@ -25,7 +25,7 @@ namespace IxdaZo {
 		}
 
 		// Runs the call while a timer closes any dialog it opens; tells whether one was shown.
-		internal static bool Dialog( Action call ) {
+		static bool Dialog( Action call ) {
 			bool shown = false;
 			using ( Timer timer = new Timer { Interval = 100 } ) {
 				timer.Tick += ( s, e ) => {

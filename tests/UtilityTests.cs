@@ -36,16 +36,9 @@ namespace IxdaZo {
 			} );
 		}
 
+		// Three reads in a row: each one must give its connection back.
 		[Fact]
-		public void ReadWebFileReadsTheServerDirectly() {
-			ConfStarter.ProxyActivated = "False";
-			string server = "http://127.0.0.1:" + FreePort() + "/";
-			Serve( server, 1 );
-			Assert.Equal( "text of /version.txt", Utility.ReadWebFile( server + "version.txt" ) );
-		}
-
-		[Fact]
-		public void ReadWebFileReadsThreeFilesInARowFromOneServer() {
+		public void ReadWebFileReadsEachFileOfOneServer() {
 			ConfStarter.ProxyActivated = "False";
 			string server = "http://127.0.0.1:" + FreePort() + "/";
 			Serve( server, 3 );
