@@ -66,7 +66,8 @@ namespace IxdaZo {
 
 		[Fact]
 		public void SaveKeepsChangesOrWritesNothingWhenAnElementIsMissing() {
-			string path = Copy( "none" );
+			string path = Path.GetTempFileName();
+			File.Copy( "config.xml", path, true );
 			Assert.False( Dialog( () => ConfStarter.LoadConfig( path ) ) );
 			ConfStarter.CurrentVersion = "1.1";
 			ConfStarter.NoProxyFor = "localhost";
