@@ -29,30 +29,39 @@ namespace IxdaZo
             ZipInputStream S = new ZipInputStream(File.OpenRead(sourceZipPath));
             ZipEntry entry;
 
-            while ((entry=S.GetNextEntry())!=null)
+            try
             {
-                string item_path = targetFolderPath;
-
-                string entry_path = ResolveEntryPath(item_path, entry.Name);
-
-                if (entry.IsDirectory)
-                    Directory.CreateDirectory(entry_path);
-                else
+                while ((entry=S.GetNextEntry())!=null)
                 {
-                    int size = 2048;
-                    byte[] data = new byte[size];
-                    FileStream stream = new FileStream(entry_path, FileMode.Create);
-                    // Read returns 0 at the end of the current entry, not the whole archive.
-                    while ((size = S.Read(data, 0, data.Length)) > 0)
-                        stream.Write(data, 0, size);
+                    string item_path = targetFolderPath;
 
-                    stream.Flush();
-                    stream.Close();
+                    string entry_path = ResolveEntryPath(item_path, entry.Name);
+
+                    if (entry.IsDirectory)
+                        Directory.CreateDirectory(entry_path);
+                    else
+                    {
+                        int size = 2048;
+                        byte[] data = new byte[size];
+                        // Zips may hold files in subfolders without an entry for the folder itself.
+                        Directory.CreateDirectory(Path.GetDirectoryName(entry_path));
+                        using (FileStream stream = new FileStream(entry_path, FileMode.Create))
+                        {
+                            // Read returns 0 at the end of the current entry, not the whole archive.
+                            while ((size = S.Read(data, 0, data.Length)) > 0)
+                                stream.Write(data, 0, size);
+
+                            stream.Flush();
+                            stream.Close();
+                        }
+                    }
+
                 }
-
             }
-
-            S.Close();
+            finally
+            {
+                S.Close();
+            }
         }
 
         private static string ResolveEntryPath(string targetFolderPath, string entryName)

@@ -81,9 +81,11 @@ namespace IxdaZo {
 			string target = dir + "game" + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory( target );
 
-			Utility.UncompressFile( Zip( dir + "update.zip", "data/", "data/a.txt", "readme.txt" ), target );
+			Utility.UncompressFile( Zip( dir + "update.zip", "data/", "data/a.txt", "readme.txt", "maps/b.txt" ), target );
 			Assert.Equal( "data/a.txt", File.ReadAllText( target + "data/a.txt" ) );
 			Assert.Equal( "readme.txt", File.ReadAllText( target + "readme.txt" ) );
+			// "maps/" has no entry of its own.
+			Assert.Equal( "maps/b.txt", File.ReadAllText( target + "maps/b.txt" ) );
 
 			string bad = Zip( dir + "bad.zip", "../evil.txt" );
 			Assert.Throws<IOException>( () => Utility.UncompressFile( bad, target ) );
