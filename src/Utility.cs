@@ -14,7 +14,7 @@ namespace IxdaZo
             // Only the exact string "True" switches the proxy on.
             if (ConfStarter.ProxyActivated == "True")
             {
-                Req.Proxy = (IWebProxy)ConfStarter.Proxy;
+                Req.Proxy = ConfStarter.Proxy;
             }
             using (WebResponse Rep = Req.GetResponse())
             {
@@ -33,9 +33,7 @@ namespace IxdaZo
             {
                 while ((entry=S.GetNextEntry())!=null)
                 {
-                    string item_path = targetFolderPath;
-
-                    string entry_path = ResolveEntryPath(item_path, entry.Name);
+                    string entry_path = ResolveEntryPath(targetFolderPath, entry.Name);
 
                     if (entry.IsDirectory)
                         Directory.CreateDirectory(entry_path);
