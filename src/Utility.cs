@@ -48,9 +48,6 @@ namespace IxdaZo
                             // Read returns 0 at the end of the current entry, not the whole archive.
                             while ((size = S.Read(data, 0, data.Length)) > 0)
                                 stream.Write(data, 0, size);
-
-                            stream.Flush();
-                            stream.Close();
                         }
                     }
 
